@@ -1640,8 +1640,7 @@ namespace DPTopologyApp
                 {
                     Marshal.FreeHGlobal(buffer);
                 }
-                // OpenSubKey returns null when the key does not exist.
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(_windowPersistKey, true))
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(_windowPersistKey))
                 {
                     key.SetValue(_windowDataKey, data, RegistryValueKind.Binary);
                 }
