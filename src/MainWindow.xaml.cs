@@ -129,16 +129,16 @@ namespace DPTopologyApp
 
 
         /// <summary>
-        /// The per-monitor query runs only when Major is at least 6 and Minor is at least 3, each
-        /// tested on its own. Every other version uses the system-wide query. dpiX and dpiY
-        /// multiply WPF units into screen pixels; their initial value of 1 leaves sizes unchanged.
+        /// The per-monitor query runs from version 6.3 on, including any Major above 6. Earlier
+        /// versions use the system-wide query. dpiX and dpiY multiply WPF units into screen
+        /// pixels; their initial value of 1 leaves sizes unchanged.
         /// </summary>
         public void CallGetDPI()
         {
 
             Version winVersion = System.Environment.OSVersion.Version;
 
-            if ((3 <= winVersion.Minor) && (6 <= winVersion.Major))
+            if ((6 < winVersion.Major) || ((6 == winVersion.Major) && (3 <= winVersion.Minor)))
             {
                 Utils.GetPerMonitorDPI(ref dpiX, ref dpiY, base.Title);
             }
@@ -316,8 +316,8 @@ namespace DPTopologyApp
                 {
                     if (((ptX >= workLeft && ptX <= workRight) && (top >= workTop && top <= workBottom)) ||
                         ((ptX >= workLeft && ptX <= workRight) && (bottom >= workTop && bottom <= workBottom)) ||
-                        ((ptY >= workLeft && ptY <= workRight) && (left >= workTop && left <= workBottom)) ||
-                        ((ptY >= workLeft && ptY <= workRight) && (right >= workTop && right <= workBottom)) ||
+                        ((left >= workLeft && left <= workRight) && (ptY >= workTop && ptY <= workBottom)) ||
+                        ((right >= workLeft && right <= workRight) && (ptY >= workTop && ptY <= workBottom)) ||
                         ((ptX >= workLeft && ptX <= workRight) && (ptY >= workTop && ptY <= workBottom)))
                     {
                         double actual = (tmpRight - tmpLeft) * (tmpBottom - tmpTop);
@@ -464,8 +464,8 @@ namespace DPTopologyApp
                     GetMonitorInfo(monitor, monitorInfo);
                     WindowCoordinates workArea = monitorInfo.rcWork;
                     WindowCoordinates monitorArea = monitorInfo.rcMonitor;
-                    mmi.ptMaxPosition.X = Math.Abs(workArea.Left - monitorArea.Left);
-                    mmi.ptMaxPosition.Y = Math.Abs(workArea.Top - monitorArea.Top);
+                    maxLeft = Math.Abs(workArea.Left - monitorArea.Left);
+                    maxTop = Math.Abs(workArea.Top - monitorArea.Top);
                     maxWidth = Math.Abs(workArea.Right - workArea.Left);
                     maxHeight = Math.Abs(workArea.Bottom - workArea.Top);
                     workAreaWidth = workArea.Width;
@@ -736,6 +736,7 @@ namespace DPTopologyApp
         public MainWindow()
         {
             InitializeComponent();
+            Title = CDPTopologyApp.GetAppName();
             //checking for chipset
             igfxDHLib._CUI_CHIPSET_INFO chipsetInfo = new igfxDHLib._CUI_CHIPSET_INFO();
             DPTopologyApp.DataHandler.CDPTopologyApp.GetChipsetInfo(ref chipsetInfo);
@@ -782,12 +783,12 @@ namespace DPTopologyApp
                 }
                 setMinWidthFromRegistry = setWidth;
                 setMinHeightFromRegistry = setHeight;
-                SetImageSources();
             }
             catch (Exception)
             {
                 //ignore the exception take the default registry values
             }
+            SetImageSources();
         }
         private void SetImageSources()
         {
@@ -1296,6 +1297,7 @@ namespace DPTopologyApp
                     if ((item is CBridgeNode) && (item.index == index))
                     {
                         returnValue = (CBridgeNode)item;
+                        root.Remove(item);
                         break;
                     }
                     returnValue = RemoveBridgeAt((ObservableCollection<CNode>)item.ChildSections, index);
@@ -1528,6 +1530,7 @@ namespace DPTopologyApp
 
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
+           ((DispatcherTimer)sender).Stop();
            loopPopup.IsOpen = false;
         }
 
