@@ -1301,7 +1301,6 @@ namespace DPTopologyApp
                         break;
                     }
                     returnValue = RemoveBridgeAt((ObservableCollection<CNode>)item.ChildSections, index);
-                    ((ObservableCollection<CNode>)item.ChildSections).Remove(returnValue);
                     break;
                 }
             }
