@@ -117,14 +117,14 @@ namespace DPTopologyApp
                 // broadcasts are ignored.
                 case WM_POWERBROADCAST:
                     {
-                        if (PBT_APMRESUMESUSPEND == ((IntPtr)wParam).ToInt32())
+                        if (PBT_APMRESUMESUSPEND == wParam.ToInt32())
                         {
                             UpdateDPTopologyStatus();
                         }
                     }
                     break;
             }
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
 
 
@@ -520,7 +520,7 @@ namespace DPTopologyApp
             
             // A square maximized size counts as portrait here. The port list is moved into the
             // matching layout on every WM_GETMINMAXINFO.
-            IsLandscape = (mmi.ptMaxSize.Y < mmi.ptMaxSize.X) ? true : false;
+            IsLandscape = mmi.ptMaxSize.Y < mmi.ptMaxSize.X;
             if (IsLandscape)
             {
                 LandscapeUI();
@@ -557,8 +557,7 @@ namespace DPTopologyApp
 				wp.flags = 0;
 				// A window saved while minimized reopens in the normal state.
 				wp.showCmd = wp.showCmd == SwShowminimized ? SwShownormal : wp.showCmd;
-                var windowPtr = (new WindowInteropHelper(this)).Handle;
-                SetWindowPlacement(windowPtr, ref wp); //invokes WM_GETMINMAXINFO
+                SetWindowPlacement(handle, ref wp); //invokes WM_GETMINMAXINFO
             }
             catch (Exception)
             {
@@ -759,20 +758,18 @@ namespace DPTopologyApp
                 double setWidth = 0;
                 if ((setHeightObject != null) && (setWidthObject != null))
                 {
+                    //const, min height and width.
+                    if ((600 > (int)setHeightObject) || (800 > (int)setWidthObject))
                     {
-                        //const, min height and width.
-                        if ((600 > (int)setHeightObject) || (800 > (int)setWidthObject))
-                        {
-                            //don't let height ever go below 600 and width below 800
-                            setHeight = 600;
-                            setWidth = 800;
-                        }
-                        else
-                        {
-                            //take the values from the registry
-                            setHeight = (int)setHeightObject;
-                            setWidth = (int)setWidthObject;
-                        }
+                        //don't let height ever go below 600 and width below 800
+                        setHeight = 600;
+                        setWidth = 800;
+                    }
+                    else
+                    {
+                        //take the values from the registry
+                        setHeight = (int)setHeightObject;
+                        setWidth = (int)setWidthObject;
                     }
                 }
                 else
@@ -855,7 +852,7 @@ namespace DPTopologyApp
             if (m_dpTopology.topologyData.topologyList[selectedPortIndex].NumberOfStreamsSupported > m_dpTopology.activeDisplays.Count)
             {
                 string tString = GetDpTopologySelectionSubTitleString();
-                GfxMessageBoxResult tmpResult = GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterScreen, tString, CDPTopologyApp.GetAppName(), GfxMessageBoxImage.Warning, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") }, false, 0, String.Empty);
+                GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterScreen, tString, CDPTopologyApp.GetAppName(), GfxMessageBoxImage.Warning, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") }, false, 0, String.Empty);
             }
             else if (m_dpTopology.topologyData.topologyList[selectedPortIndex].NumberOfStreamsSupported == m_dpTopology.activeDisplays.Count)
             {//Positive Scenario when the selected topology is supported with the number of active displays
@@ -1156,7 +1153,7 @@ namespace DPTopologyApp
                             if (childControl.GetType() == typeof(System.Windows.Controls.Primitives.ToggleButton))
                             {
                                 System.Windows.Controls.Primitives.ToggleButton toggleButton = (System.Windows.Controls.Primitives.ToggleButton)childControl;
-                                toggleButton.IsChecked = !((System.Windows.Controls.Primitives.ToggleButton)childControl).IsChecked;
+                                toggleButton.IsChecked = !toggleButton.IsChecked;
                                 DisplayClicked(childControl);
                             }
                         }
@@ -1280,8 +1277,7 @@ namespace DPTopologyApp
                     
                 }
                 //enable the tree view only when more displays are connected than streams are supported.
-                sampleTreeView.IsEnabled = (m_dpTopology.topologyData.topologyList[selectedPortIndex].NumberOfStreamsSupported < portTopology.leaves.Count)
-                                                ? true : false;
+                sampleTreeView.IsEnabled = m_dpTopology.topologyData.topologyList[selectedPortIndex].NumberOfStreamsSupported < portTopology.leaves.Count;
                 sampleTreeView.Background = System.Windows.Media.Brushes.White;
             }
         }
@@ -1300,7 +1296,7 @@ namespace DPTopologyApp
                         root.Remove(item);
                         break;
                     }
-                    returnValue = RemoveBridgeAt((ObservableCollection<CNode>)item.ChildSections, index);
+                    returnValue = RemoveBridgeAt(item.ChildSections, index);
                     break;
                 }
             }
@@ -1322,7 +1318,7 @@ namespace DPTopologyApp
                 }
                 else
                 {
-                    AddNode((ObservableCollection<CNode>)root[0].ChildSections, newNode, parentIndex);
+                    AddNode(root[0].ChildSections, newNode, parentIndex);
                 }
             }
         }
@@ -1481,16 +1477,15 @@ namespace DPTopologyApp
             if (m_dpTopology.topologyData.topologyList[selectedPortIndex].NumberOfStreamsSupported < m_dpTopology.activeDisplays.Count)
             {
                 string tString = GetDpTopologySelectionSubTitleString();
-                GfxMessageBoxResult tmpResult =
-                    GfxMessageBoxControl.ShowDialogMe(this,
-                        WindowStartupLocation.CenterScreen,
-                        tString,
-                        DPTopologyApp.DataHandler.CDPTopologyApp.GetAppName(),
-                        GfxMessageBoxImage.Warning,
-                        GfxMessageBoxButton.OK,
-                        new List<string>() { Utils.LoadResource("OK") },
-                        false,
-                        0, string.Empty);
+                GfxMessageBoxControl.ShowDialogMe(this,
+                    WindowStartupLocation.CenterScreen,
+                    tString,
+                    DPTopologyApp.DataHandler.CDPTopologyApp.GetAppName(),
+                    GfxMessageBoxImage.Warning,
+                    GfxMessageBoxButton.OK,
+                    new List<string>() { Utils.LoadResource("OK") },
+                    false,
+                    0, string.Empty);
                 ((System.Windows.Controls.Primitives.ToggleButton)sender).IsChecked = false;
             }
             applyButton.IsEnabled = true;
@@ -1502,7 +1497,6 @@ namespace DPTopologyApp
         private void GroupBox_MouseMove(object sender, MouseEventArgs e)
         {
             GroupBox groupBox = sender as GroupBox;
-            var foundTopLevelControl = groupBox.Parent;
             ScaleTransform scaletransform = new ScaleTransform(1.01,1.01);
             groupBox.RenderTransform = scaletransform;
         }
@@ -1543,8 +1537,7 @@ namespace DPTopologyApp
             CDPTopologyApp.GetDPTopology(ref m_dpTopology.topologyData.totalPorts, m_dpTopology.topologyData.topologyList);
             applyButton.IsEnabled = false;
             
-            bool exceptionOccurred = CDPTopologyApp.bExceptionOccurred;
-            if(exceptionOccurred)
+            if(CDPTopologyApp.bExceptionOccurred)
             {
                 Application.Current.Shutdown();
                 return;
