@@ -429,12 +429,12 @@ namespace DPTopologyApp
             if (-1 != getScreenIndex)
             {
                 MonitorInfoRect workArea = monitorList[getScreenIndex].work;
-                IntPtr primaryMonitorHadle = MonitorFromWindow(hwnd, 2);
-                if (primaryMonitorHadle != IntPtr.Zero)
+                IntPtr monitorHandle = MonitorFromWindow(hwnd, (int)DPTopologyApp.MF_FLAGS.MONITOR_DEFAULTTONEAREST);
+                if (monitorHandle != IntPtr.Zero)
                 {
                      MonitorInfo monitorInfo = new MonitorInfo();
                      monitorInfo.size = (uint)Marshal.SizeOf(monitorInfo);
-                     bool success = GetMonitorInfo(primaryMonitorHadle, ref monitorInfo);
+                     bool success = GetMonitorInfo(monitorHandle, ref monitorInfo);
                      // If GetMonitorInfo fails, maxLeft and maxTop stay 0.
                      if (success)
                      {
@@ -567,18 +567,18 @@ namespace DPTopologyApp
                 double width = setMinWidthFromRegistry;
                 double height = setMinHeightFromRegistry;
                 double screenWidth = SystemParameters.WorkArea.Width;
-                double screenHeigth = SystemParameters.WorkArea.Height;
+                double screenHeight = SystemParameters.WorkArea.Height;
                 if (SystemParameters.WorkArea.Width > SystemParameters.WorkArea.Height)
                 {
                     this.Left = (screenWidth - width) / 2;
-                    this.Top = (screenHeigth - height) / 2;
+                    this.Top = (screenHeight - height) / 2;
                     this.Width = width;
                     this.Height = height;
                 }
                 else
                 {
                     this.Left = (screenWidth - height) / 2;
-                    this.Top = (screenHeigth - width) / 2;
+                    this.Top = (screenHeight - width) / 2;
                     this.Width = height;
                     this.Height = width;
                 }
@@ -851,8 +851,8 @@ namespace DPTopologyApp
             //Negative Scenario when the selected topology can not be supported with the number of active displays
             if (m_dpTopology.topologyData.topologyList[selectedPortIndex].NumberOfStreamsSupported > m_dpTopology.activeDisplays.Count)
             {
-                string tString = GetDpTopologySelectionSubTitleString();
-                GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterScreen, tString, CDPTopologyApp.GetAppName(), GfxMessageBoxImage.Warning, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") }, false, 0, String.Empty);
+                string message = GetDpTopologySelectionSubTitleString();
+                GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterScreen, message, CDPTopologyApp.GetAppName(), GfxMessageBoxImage.Warning, GfxMessageBoxButton.OK, new List<string>() { Utils.LoadResource("OK") }, false, 0, String.Empty);
             }
             else if (m_dpTopology.topologyData.topologyList[selectedPortIndex].NumberOfStreamsSupported == m_dpTopology.activeDisplays.Count)
             {//Positive Scenario when the selected topology is supported with the number of active displays
@@ -996,13 +996,13 @@ namespace DPTopologyApp
                 // reloading the topology discards them.
                 if (true == applyButton.IsEnabled) 
                 { 
-                    GfxMessageBoxResult tmpResult; 
-                    string tString = Utils.LoadResource("WizardDPTopologyPortSwitch");
-                    string bString = Utils.LoadResource("ApplyButtonRevertMessage");				
-                    tmpResult = GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterScreen, 
-                        tString, DPTopologyApp.DataHandler.CDPTopologyApp.GetAppName(), GfxMessageBoxImage.Question, GfxMessageBoxButton.YESNO, 
-                        new List<string>() { Utils.LoadResource("Yes"),Utils.LoadResource("No") }, false, 0, bString); 
-                    if (GfxMessageBoxResult.YES == tmpResult) 
+                    GfxMessageBoxResult result; 
+                    string message = Utils.LoadResource("WizardDPTopologyPortSwitch");
+                    string detail = Utils.LoadResource("ApplyButtonRevertMessage");				
+                    result = GfxMessageBoxControl.ShowDialogMe(this, WindowStartupLocation.CenterScreen, 
+                        message, DPTopologyApp.DataHandler.CDPTopologyApp.GetAppName(), GfxMessageBoxImage.Question, GfxMessageBoxButton.YESNO, 
+                        new List<string>() { Utils.LoadResource("Yes"),Utils.LoadResource("No") }, false, 0, detail); 
+                    if (GfxMessageBoxResult.YES == result) 
                     { 
                         bCurrentPortChecked = true; 
                     } 
@@ -1476,10 +1476,10 @@ namespace DPTopologyApp
             DPTopologyApp.DataHandler.CDPTopologyApp.GetChipsetInfo(ref chipsetInfo);
             if (m_dpTopology.topologyData.topologyList[selectedPortIndex].NumberOfStreamsSupported < m_dpTopology.activeDisplays.Count)
             {
-                string tString = GetDpTopologySelectionSubTitleString();
+                string message = GetDpTopologySelectionSubTitleString();
                 GfxMessageBoxControl.ShowDialogMe(this,
                     WindowStartupLocation.CenterScreen,
-                    tString,
+                    message,
                     DPTopologyApp.DataHandler.CDPTopologyApp.GetAppName(),
                     GfxMessageBoxImage.Warning,
                     GfxMessageBoxButton.OK,
