@@ -159,15 +159,15 @@ namespace DPTopologyApp
             public MonitorInfoRect work;
             public uint flags;
 
-            public bool SameAs(System.Windows.Forms.Screen getScreen)
+            public bool SameAs(System.Windows.Forms.Screen screen)
             {
-                if (monitor.left == getScreen.Bounds.Left)
+                if (monitor.left == screen.Bounds.Left)
                 {
-                    if (monitor.right == getScreen.Bounds.Right)
+                    if (monitor.right == screen.Bounds.Right)
                     {
-                        if (monitor.top == getScreen.Bounds.Top)
+                        if (monitor.top == screen.Bounds.Top)
                         {
-                            if (monitor.bottom == getScreen.Bounds.Bottom)
+                            if (monitor.bottom == screen.Bounds.Bottom)
                             {
                                 return true;
                             }
@@ -401,7 +401,7 @@ namespace DPTopologyApp
             MINMAXINFO mmi = (MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MINMAXINFO));
             System.Windows.Forms.Screen screen = this.GetScreen();
             List<MonitorInfo> monitorList = GetAllMonitors();
-            int getScreenIndex = -1;
+            int screenIndex = -1;
             for (int i = 0; i < monitorList.Count; i++)
             {
                 if (monitorList[i].monitor.left == screen.Bounds.Left)
@@ -412,7 +412,7 @@ namespace DPTopologyApp
                         {
                             if (monitorList[i].monitor.bottom == screen.Bounds.Bottom)
                             {
-                                getScreenIndex = i;
+                                screenIndex = i;
                                 break;
                             }
                         }
@@ -426,9 +426,9 @@ namespace DPTopologyApp
             int workAreaWidth = 0;
             int workAreaHeight = 0;
 
-            if (-1 != getScreenIndex)
+            if (-1 != screenIndex)
             {
-                MonitorInfoRect workArea = monitorList[getScreenIndex].work;
+                MonitorInfoRect workArea = monitorList[screenIndex].work;
                 IntPtr monitorHandle = MonitorFromWindow(hwnd, (int)DPTopologyApp.MF_FLAGS.MONITOR_DEFAULTTONEAREST);
                 if (monitorHandle != IntPtr.Zero)
                 {
